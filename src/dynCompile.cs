@@ -63,8 +63,8 @@ namespace DynCompile
                     {
                         Console.WriteLine(lg.Language("runfailed"));
                         // An exception thrown by OutPut arrives wrapped in
-                        // TargetInvocationException, so this message is the wrapper's text.
-                        MessageBox.Show(ex.Message);
+                        // TargetInvocationException, so the message is the innermost one's text.
+                        MessageBox.Show(ex.GetBaseException().Message);
                     }
                 }
             }
