@@ -18,5 +18,5 @@ sql() { su postgres -c "psql -tAc \"$1\""; }
     sql "CREATE ROLE dyncompile LOGIN PASSWORD 'dyncompile'"
 [ "$(sql "SELECT 1 FROM pg_database WHERE datname = 'dyncompile'")" = 1 ] ||
     sql "CREATE DATABASE dyncompile OWNER dyncompile"
-PGPASSWORD=dyncompile psql -h 127.0.0.1 -U dyncompile -d dyncompile -q -v ON_ERROR_STOP=1 \
+PGPASSWORD=dyncompile PGOPTIONS="-c client_min_messages=warning" psql -h 127.0.0.1 -U dyncompile -d dyncompile -q -v ON_ERROR_STOP=1 \
     -f schema.sql -f example.sql
