@@ -31,11 +31,10 @@ namespace DynCompile
             objCompilerParameters.GenerateInMemory = true;
             try
             {
-                // Both ids go through Convert.ToInt16, so values above 32767 throw
-                // OverflowException. A missing argument throws IndexOutOfRangeException, and both
-                // are caught below.
-                int prjid = Convert.ToInt16(args[0].ToString());
-                int testcaseid = Convert.ToInt16(args[1].ToString());
+                // A missing argument throws IndexOutOfRangeException and a bad one FormatException
+                // or OverflowException, all caught below.
+                int prjid = Convert.ToInt32(args[0].ToString());
+                int testcaseid = Convert.ToInt32(args[1].ToString());
                 bool showfunclog = Convert.ToBoolean(args[2].ToString());
                 // Generating the code also writes a copy to disk, even if compilation then fails.
                 CompilerResults cr = objCSharpCodePrivoder.CompileAssemblyFromSource(objCompilerParameters, GenerateCode(prjid, testcaseid, showfunclog));
@@ -193,12 +192,12 @@ namespace DynCompile
                 // throws NullReferenceException.
                 if (commonnode.Attributes["type"].Value == "System.Int32")
                 {
-                    builder.Append(string.Format("int {0} = {1};", commonnode.Attributes["name"].Value, Convert.ToInt16(commonnode.Attributes["value"].Value)));
+                    builder.Append(string.Format("int {0} = {1};", commonnode.Attributes["name"].Value, Convert.ToInt32(commonnode.Attributes["value"].Value)));
                     builder.Append(Environment.NewLine); 
                 }
-                if (commonnode.Attributes["type"].Value == "System.string")
+                if (commonnode.Attributes["type"].Value.Equals("System.String", StringComparison.OrdinalIgnoreCase))
                 {
-                    builder.Append(string.Format("string {0} = \"{1}\";", commonnode.Attributes["name"].Value, commonnode.Attributes["value"].Value));
+                    builder.Append(string.Format("string {0} = @\"{1}\";", commonnode.Attributes["name"].Value, commonnode.Attributes["value"].Value.Replace("\"", "\"\"")));
                     builder.Append(Environment.NewLine); 
                 }
             }
@@ -211,15 +210,14 @@ namespace DynCompile
             {
                 if (node.Attributes["type"].Value == "System.Int32")
                 {
-                    // Int32 values go through Convert.ToInt16, so values outside -32768..32767
-                    // throw. No line break is appended here, unlike the string branch.
-                    builder.Append(string.Format("int {0} = {1};", node.Attributes["name"].Value, Convert.ToInt16(node.Attributes["value"].Value)));
+                    // No line break is appended here, unlike the string branch.
+                    builder.Append(string.Format("int {0} = {1};", node.Attributes["name"].Value, Convert.ToInt32(node.Attributes["value"].Value)));
                 }
                 if (node.Attributes["type"].Value == "System.String")
                 {
-                    // The value is inserted between quotes without escaping. A value containing a
-                    // quote or backslash changes the generated source.
-                    builder.Append(string.Format("string {0} = \"{1}\";", node.Attributes["name"].Value, node.Attributes["value"].Value));
+                    // The value goes into a verbatim literal with its quotes doubled, so it reaches
+                    // the script as it is stored.
+                    builder.Append(string.Format("string {0} = @\"{1}\";", node.Attributes["name"].Value, node.Attributes["value"].Value.Replace("\"", "\"\"")));
                     builder.Append(Environment.NewLine);
                     // Recording starts only when a String parameter named exactly "Video" has the
                     // value "Y". The check is case-sensitive.

@@ -21,12 +21,13 @@ namespace DynCompile.Tests
         [Fact]
         public void RunLoopsTheStepWithHelpersAndSharedVariables()
         {
-            PutCase(101, LoopAndInterval, "Console.WriteLine(\"step \" + Twice(Word) + Count + \" \" + Environment.TickCount);");
+            PutCase(101, LoopAndInterval + "<p type=\"System.Int32\" name=\"Big\" value=\"40000\"/><p type=\"System.String\" name=\"Path\" value=\"C:\\new&quot;\"/>",
+                "Console.WriteLine(\"step \" + Twice(Word) + Count + Tail + Big + Path + \" \" + Environment.TickCount);");
             string[] lines = Run(101, true);
 
             Assert.Contains("compile success", lines);
             string[] loop = lines.Where(l => l.StartsWith("||| MESSAGE |||") || l.StartsWith("step ")).ToArray();
-            Assert.Equal(new[] { "||| MESSAGE ||| loop 1 start", "step abab7", "||| MESSAGE ||| loop 2 start", "step abab7" },
+            Assert.Equal(new[] { "||| MESSAGE ||| loop 1 start", "step abab70000t\"\\40000C:\\new\"", "||| MESSAGE ||| loop 2 start", "step abab70000t\"\\40000C:\\new\"" },
                 loop.Select(l => Regex.Replace(l, " \\d+$", "")));
             int[] ticks = loop.Where(l => l.StartsWith("step ")).Select(l => int.Parse(l.Split(' ')[2])).ToArray();
             Assert.True(ticks[1] - ticks[0] >= 490, "no pause of Interval between loops");
@@ -53,10 +54,10 @@ namespace DynCompile.Tests
         [Fact]
         public void VideoRecordsAndFunctionLogFollowsTheThirdArgument()
         {
-            PutCase(103, LoopAndInterval + "<p type=\"System.String\" name=\"Video\" value=\"Y\"/>", "Console.WriteLine(\"step\");");
+            PutCase(40003, LoopAndInterval + "<p type=\"System.String\" name=\"Video\" value=\"Y\"/>", "Console.WriteLine(\"step\");");
 
-            Assert.Equal(new[] { "recordstart -1", "switch_target_num BaseMo", "recordend", "DeviceClose" }, Logs(Run(103, true)));
-            string[] quiet = Run(103, false);
+            Assert.Equal(new[] { "recordstart -1", "switch_target_num BaseMo", "recordend", "DeviceClose" }, Logs(Run(40003, true)));
+            string[] quiet = Run(40003, false);
             Assert.Empty(Logs(quiet));
             Assert.Contains("Run Success!", quiet);
         }
@@ -85,8 +86,8 @@ namespace DynCompile.Tests
         }
 
         /// <summary>
-        /// Project prj: its node, one helper function Twice, the shared variables Count = 7 and
-        /// Word = "ab", and test case prj * 10 with the given parameter elements and step.
+        /// Project prj: its node, one helper function Twice, the shared variables Count = 70000,
+        /// Word = "ab" and Tail = t"\, and test case prj * 10 with the given parameter elements and step.
         /// </summary>
         private static void PutCase(int prj, string parameters, string step)
         {
@@ -99,7 +100,8 @@ namespace DynCompile.Tests
             Exec("INSERT INTO Script VALUES (@p0, @p1, @p2, @p3), (@p4, 'string Twice(string s)', 'return s + s;', '<MyTQ/>')",
                 caseId, "Case" + prj, step, "<MyTQ>" + parameters + "</MyTQ>", helperId);
             Exec("INSERT INTO BaseParameter VALUES (@p0, @p1)", prj,
-                "<MyTQ><v type=\"System.Int32\" name=\"Count\" value=\"7\"/><v type=\"System.string\" name=\"Word\" value=\"ab\"/></MyTQ>");
+                "<MyTQ><v type=\"System.Int32\" name=\"Count\" value=\"70000\"/><v type=\"System.string\" name=\"Word\" value=\"ab\"/>" +
+                "<v type=\"System.String\" name=\"Tail\" value=\"t&quot;\\\"/></MyTQ>");
         }
 
         private static void Exec(string sql, params object[] values)
