@@ -231,7 +231,7 @@ namespace DynCompile
             builder.Append(Environment.NewLine);
             // This call and the later recordend and DeviceClose resolve only if function.csl or
             // the project helper functions define them.
-            builder.Append(string.Format("switch_target_num(\"BaseMo\");",new object[]{}));
+            builder.Append("switch_target_num(\"BaseMo\");");
             builder.Append(Environment.NewLine);
             // Loop and Interval are not declared by this generator. The test case parameters or
             // the shared variables must define them, or compilation fails.
