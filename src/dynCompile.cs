@@ -52,11 +52,11 @@ namespace DynCompile
                     Assembly objAssembly = cr.CompiledAssembly;
                     // The type name must match the namespace and class that GenerateCode writes.
                     // Otherwise CreateInstance returns null and the next line throws.
-                    object objHelloWorld = objAssembly.CreateInstance("DynamicCodeGenerate.dynamic");
-                    MethodInfo objMI = objHelloWorld.GetType().GetMethod("OutPut");
+                    object objDynamic = objAssembly.CreateInstance("DynamicCodeGenerate.dynamic");
+                    MethodInfo objMI = objDynamic.GetType().GetMethod("OutPut");
                     try
                     {
-                        Console.WriteLine(objMI.Invoke(objHelloWorld, null));
+                        Console.WriteLine(objMI.Invoke(objDynamic, null));
                     }
                     catch (Exception ex)
                     {
@@ -115,9 +115,9 @@ namespace DynCompile
             // Node type 21 selects the project's helper functions. Column5 holds the script id
             // passed to GetItemInfo.
             DataSet ds = bbh.LodeNodesDataSet(TreeViewType.ScriptTreeView, string.Format("NODE_PIC_ID={0} and NODE_TYPE={1}", prjid, 21));
-            foreach (DataRow index in ds.Tables[0].Rows)
+            foreach (DataRow row in ds.Tables[0].Rows)
             {
-                ScriptInfo si = sbll.GetItemInfo(index["Column5"].ToString());
+                ScriptInfo si = sbll.GetItemInfo(row["Column5"].ToString());
                 funcstr += "public ";
                 // SC_NAME is taken as the method signature after "public", and SC_CONTENT is taken
                 // as its body.
