@@ -101,7 +101,7 @@ namespace DynCompile
             dmlDoc.XmlResolver = null;
             dmlDoc.LoadXml(sPara);
             // The descendant axis takes every element under the root at any depth, while the
-            // shared variables at 121 take only direct children. So nested parameter elements
+            // shared variables in GenerateCode take only direct children. So nested parameter elements
             // become locals here but are ignored there.
             XmlNodeList xnList = dmlDoc.SelectNodes("/MyTQ//*");
             return xnList;
