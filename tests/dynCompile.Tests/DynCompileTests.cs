@@ -13,7 +13,7 @@ namespace DynCompile.Tests
     /// Each test puts a project of its own into the database and runs dynCompile.exe from the
     /// output folder as the README's start command does.
     /// </summary>
-    public class JobTests
+    public class DynCompileTests
     {
         private const string LoopAndInterval = "<p type=\"System.Int32\" name=\"Loop\" value=\"2\"/><p type=\"System.Int32\" name=\"Interval\" value=\"500\"/>";
         private static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
